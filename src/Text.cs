@@ -221,10 +221,10 @@ namespace BaseClass
             int t = 0;
             i = 0;
             t = strText.IndexOf("&#", i);
-            while (t != 0 && t > i)
+            while (t != -1)
             {
                 t = strText.IndexOf("&#", i);
-                if (t != 0)
+                if (t != -1)
                 {
                     sASCII = Mid(strText, t, 8);
                     switch (sASCII.IndexOf(";"))
@@ -246,7 +246,7 @@ namespace BaseClass
                     {
                         strText = strText.Replace(Left(sASCII, sASCII.IndexOf(";") + 1), sText);
                     }
-                    i = t;
+                    i = t + 1;
                 }
             }
             return strText;

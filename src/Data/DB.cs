@@ -308,7 +308,7 @@ namespace BaseClass.Data
                                 sb.Append((Convert.NullToZero(dr[dc.ColumnName]).ToString()));
                                 break;
                             case "DateTime":
-                                sb.Append("'").Append(Convert.ConvDateTimeString(dr[dc.ColumnName].ToString())).Append("'");
+                                sb.Append("'").Append(Convert.ConvDateTimeString(dr[dc.ColumnName])).Append("'");
                                 break;
                             default:
                                 sb.Append("'").Append(dr[dc.ColumnName].ToString().Replace("'", "''")).Append("'");
