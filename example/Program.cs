@@ -20,6 +20,8 @@ namespace Example
             Console.WriteLine("weekday:    " + BaseClass.Convert.ConvWeek(args[0], "2"));
             Console.WriteLine("ID valid:   " + Validator.CheckRocID(args[1]));
             Console.WriteLine("text bytes: " + Text.StrLength(args[2]));
+            Console.WriteLine("full width: " + Text.StrTo2Char(args[2]));
+            Console.WriteLine("simplified: " + Text.Big5ToGb(args[2]));
             Console.WriteLine("MD5:        " + Text.Encryption.MD5Encode(args[2]));
         }
     }

@@ -36,7 +36,7 @@ namespace BaseClass
         /// <summary>
         /// 取得繁簡轉換內容
         /// </summary>
-        [DllImport("kernel32", EntryPoint = "LCMapString", CharSet = CharSet.Auto, SetLastError = true)]
+        [DllImport("kernel32", EntryPoint = "LCMapString", CharSet = CharSet.Unicode, SetLastError = true)]
         internal extern static int LCMapString(
             int Locale,
             int dwMapFlags,

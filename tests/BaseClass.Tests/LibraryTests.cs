@@ -204,3 +204,32 @@ namespace BaseClass.Tests
         }
     }
 }
+
+namespace BaseClass.Tests
+{
+    public class TextConversionTests
+    {
+        [Fact]
+        public void ChineseConversions()
+        {
+            Assert.Equal("繁体中文", Text.Big5ToGb("繁體中文"));
+            Assert.Equal("繁體中文", Text.GbToBig5("繁体中文"));
+        }
+
+        [Fact]
+        public void WidthConversions()
+        {
+            Assert.Equal("ａｂｃ　１２３", Text.StrTo2Char("abc 123"));
+            Assert.Equal("abc 123", Text.StrToHalfChar("ａｂｃ　１２３"));
+        }
+
+        [Fact]
+        public void EmptyInputComesBackUnchanged()
+        {
+            Assert.Equal("", Text.Big5ToGb(null));
+            Assert.Equal("", Text.GbToBig5(""));
+            Assert.Equal("", Text.StrTo2Char(null));
+            Assert.Equal("", Text.StrToHalfChar(""));
+        }
+    }
+}
