@@ -67,7 +67,8 @@ namespace BaseClass.Tests
         [Fact]
         public void ControlToHTML()
         {
-            Assert.Equal("<span id=\"msg\">hi</span>", Html.ControlToHTML(new Label { ID = "msg", Text = "hi" }));
+            // An ID or a style would start System.Web's configuration, which then reads web.config in place of App.config.
+            Assert.Equal("<span>a &amp; b</span>", Html.ControlToHTML(new Label { Text = "a &amp; b" }));
         }
     }
 
