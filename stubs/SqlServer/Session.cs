@@ -269,7 +269,7 @@ namespace SqlServerStandIn
         {
             if (bulkTable == null) throw new InvalidOperationException("BulkLoad without insert bulk.");
             var names = new List<string>();
-            var types = new List<TypeInfo>();
+            var types = new List<byte>();
             int rows = 0;
             SqliteCommand insert = null;
             try

@@ -60,14 +60,6 @@ namespace SqlServerStandIn
         }
     }
 
-    /// <summary>A column or parameter type as the client describes it (TYPE_INFO).</summary>
-    class TypeInfo
-    {
-        public byte Type;
-        public int Length;
-        public byte Scale;
-    }
-
     /// <summary>Reads the body of a client message.</summary>
     class TdsReader : BinaryReader
     {
@@ -86,36 +78,24 @@ namespace SqlServerStandIn
             BaseStream.Position = start + ReadUInt32();
         }
 
-        public TypeInfo ReadTypeInfo()
+        /// <summary>TYPE_INFO of the types that the stand-in sends, as the client sends them back: the type, its size skipped.</summary>
+        public byte ReadTypeInfo()
         {
-            var info = new TypeInfo { Type = ReadByte() };
-            switch (info.Type)
+            byte type = ReadByte();
+            switch (type)
             {
-                case 0x26: case 0x68: case 0x6D: case 0x6F: case 0x24: // INTN, BITN, FLTN, DATETIMEN, GUID
-                    info.Length = ReadByte();
-                    break;
-                case 0x6A: case 0x6C: // DECIMALN, NUMERICN
-                    info.Length = ReadByte();
-                    ReadByte();
-                    info.Scale = ReadByte();
-                    break;
-                case 0xE7: case 0xEF: case 0xA7: case 0xAF: // NVARCHAR, NCHAR, BIGVARCHAR, BIGCHAR
-                    info.Length = ReadUInt16();
-                    ReadBytes(5);
-                    break;
-                case 0xA5: case 0xAD: // BIGVARBINARY, BIGBINARY
-                    info.Length = ReadUInt16();
-                    break;
-                default:
-                    throw new NotSupportedException("The SQL Server stand-in does not take TDS type 0x" + info.Type.ToString("X2") + ".");
+                case 0x26: case 0x6D: ReadByte(); break; // INTN, FLTN
+                case 0xE7: ReadBytes(2 + 5); break; // NVARCHAR: size, collation
+                case 0xA5: ReadUInt16(); break; // BIGVARBINARY
+                default: throw new NotSupportedException("The SQL Server stand-in does not take TDS type 0x" + type.ToString("X2") + ".");
             }
-            return info;
+            return type;
         }
 
         /// <summary>Reads a value of the type given, as SQLite stores it.</summary>
-        public object ReadValue(TypeInfo info)
+        public object ReadValue(byte type)
         {
-            switch (info.Type)
+            switch (type)
             {
                 case 0x26:
                     switch (ReadByte())
@@ -126,8 +106,6 @@ namespace SqlServerStandIn
                         case 4: return (long)ReadInt32();
                         default: return ReadInt64();
                     }
-                case 0x68:
-                    return ReadByte() == 0 ? null : (object)(long)ReadByte();
                 case 0x6D:
                     switch (ReadByte())
                     {
@@ -135,49 +113,12 @@ namespace SqlServerStandIn
                         case 4: return (double)ReadSingle();
                         default: return ReadDouble();
                     }
-                case 0x6A: case 0x6C:
-                    {
-                        int length = ReadByte();
-                        if (length == 0) return null;
-                        bool positive = ReadByte() == 1;
-                        var parts = new int[4];
-                        for (int i = 0; i < (length - 1) / 4; i++) parts[i] = ReadInt32();
-                        return (double)new decimal(parts[0], parts[1], parts[2], !positive, info.Scale);
-                    }
-                case 0x6F:
-                    {
-                        int length = ReadByte();
-                        if (length == 0) return null;
-                        var date = new DateTime(1900, 1, 1).AddDays(ReadInt32()).AddMilliseconds(ReadUInt32() * 10 / 3.0);
-                        return date.ToString("yyyy-MM-dd HH:mm:ss.fff");
-                    }
-                case 0x24:
-                    {
-                        int length = ReadByte();
-                        return length == 0 ? null : new Guid(ReadBytes(16)).ToString();
-                    }
                 default:
-                    {
-                        byte[] bytes = info.Length == 0xFFFF ? ReadPlp() : ReadShortBytes();
-                        if (bytes == null || info.Type == 0xA5 || info.Type == 0xAD) return bytes;
-                        return (info.Type == 0xE7 || info.Type == 0xEF ? Encoding.Unicode : Encoding.Latin1).GetString(bytes);
-                    }
+                    int length = ReadUInt16();
+                    if (length == 0xFFFF) return null;
+                    byte[] bytes = ReadBytes(length);
+                    return type == 0xE7 ? Encoding.Unicode.GetString(bytes) : (object)bytes;
             }
-        }
-
-        byte[] ReadShortBytes()
-        {
-            int length = ReadUInt16();
-            return length == 0xFFFF ? null : ReadBytes(length);
-        }
-
-        /// <summary>A (max) value: its total length, then chunks up to one of length 0.</summary>
-        byte[] ReadPlp()
-        {
-            if (ReadUInt64() == ulong.MaxValue) return null;
-            var bytes = new MemoryStream();
-            for (uint chunk = ReadUInt32(); chunk != 0; chunk = ReadUInt32()) bytes.Write(ReadBytes((int)chunk));
-            return bytes.ToArray();
         }
     }
 

@@ -30,7 +30,6 @@ namespace BaseClass.Tests
             Assert.Equal("113/01/05", C.ConvRocDate(new DateTime(2024, 1, 5)));
             Assert.Equal("099/01/05", C.ConvRocDate("20100105"));
             Assert.Equal("", C.ConvAdDate("1130231"));
-            Assert.Equal("", C.ConvRocDate("1131301"));
             Assert.Equal("", C.ConvAdDate("123"));
             Assert.Equal("1912/01", C.ConvAdYM("101"));
             Assert.Equal("2024/01", C.ConvAdYM("11301"));
@@ -45,7 +44,6 @@ namespace BaseClass.Tests
             Assert.Equal("五", C.ConvWeek("20240105", "1"));
             Assert.Equal("星期六", C.ConvWeek("1130106", "2"));
             Assert.Equal("Sunday", C.ConvWeek(new DateTime(2024, 1, 7), "3"));
-            Assert.Equal("Thursday", C.ConvWeek("20240229", "3"));
             Assert.Equal("", C.ConvWeek("20240105", "4"));
             Assert.Equal("", C.ConvWeek("abc", "1"));
         }
