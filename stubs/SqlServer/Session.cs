@@ -74,7 +74,7 @@ namespace SqlServerStandIn
                     {
                         Handle(type, message, reply);
                     }
-                    catch (Exception ex) when (!(ex is IOException))
+                    catch (Exception ex)
                     {
                         reply.Error(50000, ex.Message);
                         reply.Done(TdsWriter.DoneError, -1);

@@ -74,7 +74,7 @@ namespace BaseClass.Tests
         public void BackUpToMissingFolderFails()
         {
             Assert.False(db.SqlBackUpDB("bc_sqlserver", Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "x.bak")));
-            Assert.IsType<SqlException>(db.Exception);
+            Assert.Equal(50000, ((SqlException)db.Exception).Number);
             Assert.Equal("SqlBackUpDB", errors[0].Action);
         }
 
