@@ -83,7 +83,7 @@ namespace BaseClass.Tests
             Assert.True(IO.WriteTextFile(file, "two"));
             string[] lines = File.ReadAllLines(file);
             Assert.Equal(7, lines.Length);
-            Assert.StartsWith("-- " + DateTime.Now.ToString("yyyy/MM/dd"), lines[1]);
+            Assert.StartsWith("-- " + DateTime.Now.ToString("yyyy/MM/dd", System.Globalization.CultureInfo.InvariantCulture), lines[1]);
             Assert.Equal("one" + new string('-', 66), lines[3]);
             Assert.Equal("two", lines[6]);
 
