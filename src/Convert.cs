@@ -409,25 +409,29 @@ namespace BaseClass
             iLongDate = System.Convert.ToInt64(value) / 10000;
             iLongTime = System.Convert.ToInt64(value) % 10000;
 
-            // Lengths without a case leave tDateTime at its default value.
+            // Lengths without a case, and dates that ConvAdDate rejects ("" for an impossible
+            // date such as month 13), leave tDateTime at its default value.
             switch (sValue.Length)
             {
                 case 5:
                 case 6:
                 case 7:
-                    tDateTime = System.Convert.ToDateTime(ConvAdDate(sValue), DateTimeFormatInfo.InvariantInfo);
+                    if (ConvAdDate(sValue) != "")
+                        tDateTime = System.Convert.ToDateTime(ConvAdDate(sValue), DateTimeFormatInfo.InvariantInfo);
                     break;
 
                 case 8:
-                    tDateTime = System.Convert.ToDateTime(ConvAdDate(value));
+                    if (ConvAdDate(value) != "")
+                        tDateTime = System.Convert.ToDateTime(ConvAdDate(value));
                     break;
 
                 case 10:
                     sValue = ConvShortTime(iLongTime);
 
-                    // ConvShortTime returns "" for an invalid time. In that case the date is not
-                    // applied and the default DateTime is returned.
-                    if (sValue.Split(':').Length == 2)
+                    // ConvShortTime returns "" for an invalid time, and ConvAdDate "" for an
+                    // impossible date. In either case the date is not applied and the default
+                    // DateTime is returned.
+                    if (sValue.Split(':').Length == 2 && ConvAdDate(iLongDate) != "")
                     {
                         tpTimeSpan = new TimeSpan(0, System.Convert.ToInt16(sValue.Split(':')[0]), System.Convert.ToInt16(sValue.Split(':')[1]), 0);
 
@@ -441,7 +445,7 @@ namespace BaseClass
                 case 11:
                     sValue = ConvShortTime(iLongTime);
 
-                    if (sValue.Split(':').Length == 2)
+                    if (sValue.Split(':').Length == 2 && ConvAdDate(iLongDate) != "")
                     {
                         tpTimeSpan = new TimeSpan(0, System.Convert.ToInt16(sValue.Split(':')[0]), System.Convert.ToInt16(sValue.Split(':')[1]), 0);
 
@@ -455,7 +459,7 @@ namespace BaseClass
                 case 12:
                     sValue = ConvShortTime(iLongTime);
 
-                    if (sValue.Split(':').Length == 2)
+                    if (sValue.Split(':').Length == 2 && ConvAdDate(iLongDate) != "")
                     {
                         tpTimeSpan = new TimeSpan(0, System.Convert.ToInt16(sValue.Split(':')[0]), System.Convert.ToInt16(sValue.Split(':')[1]), 0);
 

@@ -33,7 +33,7 @@ namespace BaseClass
         /// </summary>
         public static string ConvertJSString(string str, bool inHtmlAttribute)
         {
-            str = str.Replace("\r\n", "\\n").Replace("\r", "").Replace("\n", "\\n").Replace("<BR/>", "\\n");
+            str = str.Replace("\\", "\\\\").Replace("\r\n", "\\n").Replace("\r", "").Replace("\n", "\\n").Replace("<BR/>", "\\n");
             if (inHtmlAttribute) str = str.Replace("'", "\\'").Replace("\"", "&quot;");
             else str = str.Replace("'", "\\'").Replace("\"", "\\\"");
             return str;
@@ -59,7 +59,7 @@ namespace BaseClass
         {
             if (htmltext != "")
             {
-                string sRegex = @"<\s*(?<Tag>/*\s*[^<^>^\s]+)(?<Para>(\s*[^<^>^\s]+)*)\s*>";
+                string sRegex = @"<\s*(?<Tag>/*\s*[^<^>^\s]+)(?<Para>(\s+[^<^>^\s]+)*)\s*>";
                 htmltext = new Regex(sRegex, RegexOptions.IgnoreCase).Replace(htmltext, "");
             }
             return htmltext;

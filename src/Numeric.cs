@@ -44,9 +44,9 @@ public static class Numeric
         integerLength = 0;
         decimalLength = 0;
         // 使用小數點分隔
-        string[] objs = obj.ToString().Split('.');
-        // 取得第一個值長度(整數位數)
-        integerLength = objs[0].Length;
+        string[] objs = Convert.ToString(obj, System.Globalization.CultureInfo.InvariantCulture).Split('.');
+        // 取得第一個值長度(整數位數，不含負號)
+        integerLength = objs[0].TrimStart('-').Length;
         // 若存在數值取得第二個值長度(小數位數)
         if (objs.Length > 1) decimalLength = objs[1].Length;
     }

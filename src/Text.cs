@@ -269,6 +269,7 @@ namespace BaseClass
                     byte[] rgbIV = new byte[] { 0x12, 0x34, 0x56, 0x78, 0x90, 0xAB, 0xCD, 0xEF };
                     byte[] inputByteArray = Encoding.UTF8.GetBytes(text);
                     rgbKey = Encoding.UTF8.GetBytes(Text.Left(encryptionKey.PadRight(8, '@'), 8));
+                    Array.Resize(ref rgbKey, 8);
                     System.Security.Cryptography.DESCryptoServiceProvider DCSP = new System.Security.Cryptography.DESCryptoServiceProvider();
                     System.IO.MemoryStream mStream = new System.IO.MemoryStream();
                     System.Security.Cryptography.CryptoStream cStream = new System.Security.Cryptography.CryptoStream(mStream, DCSP.CreateEncryptor(rgbKey, rgbIV), System.Security.Cryptography.CryptoStreamMode.Write);
@@ -283,7 +284,7 @@ namespace BaseClass
             }
 
             /// <summary>
-            /// DES 解密
+            /// DES 解密，失敗時傳回空字串
             /// </summary>
             public static string DESDecode(string text, string encryptionKey)
             {
@@ -294,6 +295,7 @@ namespace BaseClass
                     byte[] rgbIV = new byte[] { 0x12, 0x34, 0x56, 0x78, 0x90, 0xAB, 0xCD, 0xEF };
                     byte[] inputByteArray = new byte[text.Length + 1];
                     rgbKey = Encoding.UTF8.GetBytes(Text.Left(encryptionKey.PadRight(8, '@'), 8));
+                    Array.Resize(ref rgbKey, 8);
                     System.Security.Cryptography.DESCryptoServiceProvider DCSP = new System.Security.Cryptography.DESCryptoServiceProvider();
                     inputByteArray = System.Convert.FromBase64String(text);
                     System.IO.MemoryStream mStream = new System.IO.MemoryStream();
@@ -303,9 +305,9 @@ namespace BaseClass
                     System.Text.Encoding encoding = System.Text.Encoding.UTF8;
                     return encoding.GetString(mStream.ToArray());
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    return ex.Message;
+                    return "";
                 }
             }
 
@@ -356,7 +358,7 @@ namespace BaseClass
             }
 
             /// <summary>
-            /// AES 解密
+            /// AES 解密，失敗時傳回空字串
             /// </summary>
             public static string AESDecode(string text, string encryptionKey)
             {
@@ -377,9 +379,9 @@ namespace BaseClass
                     string decode = Encoding.UTF8.GetString(mStream.ToArray());
                     return decode;
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    return ex.Message;
+                    return "";
                 }
             }
         }

@@ -17,7 +17,7 @@ namespace BaseClass
         {
             if (!string.IsNullOrEmpty(check))
             {
-                string sRegex = @"\w+([-+.]\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*";
+                string sRegex = @"^\w+([-+.]\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*$";
                 Regex oRegex = new Regex(sRegex, RegexOptions.IgnoreCase);
                 if (oRegex.Match(check).Success)
                 {
@@ -86,10 +86,10 @@ namespace BaseClass
             int iRocDate;
             string sDate = sRocDate.ToString();
             if (string.IsNullOrEmpty(sDate)) return true;
-            if (sDate.Length == 6) sDate += "0";
+            if (sDate.Length == 6) sDate = "0" + sDate;
             bool bIsNumeric = Int32.TryParse(sDate, out iRocDate);
             int checkRocDateLength = Numeric.IntegerLength(iRocDate);
-            bool bRocDate = (checkRocDateLength == 7);
+            bool bRocDate = (checkRocDateLength == 7) || (checkRocDateLength == 6 && sDate[0] == '0');
             if (bIsNumeric && bRocDate)
             {
                 bCheck = true;
@@ -114,7 +114,7 @@ namespace BaseClass
         {
             if (!string.IsNullOrEmpty(check))
             {
-                string sRegex = @"((([0-1]\d|2[0-3]):([0-5]\d))|(^[0-9]:([0-5]\d)))";
+                string sRegex = @"^((([0-1]\d|2[0-3]):([0-5]\d))|([0-9]:([0-5]\d)))$";
                 Regex oRegex = new Regex(sRegex, RegexOptions.IgnoreCase);
                 if (oRegex.Match(check).Success)
                 {
@@ -131,7 +131,7 @@ namespace BaseClass
         {
             if (!string.IsNullOrEmpty(check))
             {
-                string sRegex = @"^(?<url>(\w+\://)?.+(/($|[\w\d\.\,\;\?\'\\\+&%\$#\=~_\-]+))*)$";
+                string sRegex = @"^(?<url>(\w+\://)?[\w\-\.]+(:\d+)?(/($|[\w\d\.\,\;\?\'\\\+&%\$#\=~_\-]+))*)$";
                 Regex oRegex = new Regex(sRegex, RegexOptions.IgnoreCase);
                 if (oRegex.Match(check).Success)
                 {
@@ -149,12 +149,12 @@ namespace BaseClass
             if (string.IsNullOrEmpty(check) || check.Length != 10)
                 return false;
             string FirstStr = check.Substring(0, 1);
-            if (Asc(FirstStr) < Asc("A") | Asc(FirstStr) > Asc("Z"))
+            if (FirstStr[0] < 'A' | FirstStr[0] > 'Z')
                 return false;
             string SecondStr = check.Substring(1, 9);
             string FirstStr_Check = "ABCDEFGHJKLMNPQRSTUVXYWZIO";
             int AlphaBase = FirstStr_Check.IndexOf(FirstStr) + 10;
-            if (AlphaBase < 10)
+            if (AlphaBase < 10 || !Regex.IsMatch(SecondStr, @"^[0-9]*$"))
                 return false;
             else
             {
@@ -194,7 +194,7 @@ namespace BaseClass
         {
             int[] weight = { 1, 2, 1, 2, 1, 2, 4, 1 };
             double total = 0;
-            if (check.Length != 8) return false;
+            if (check.Length != 8 || !Regex.IsMatch(check, @"^[0-9]*$")) return false;
             else
             {
                 for (int i = 0; i < check.Length; i++)

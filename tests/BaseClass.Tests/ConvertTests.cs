@@ -69,6 +69,10 @@ namespace BaseClass.Tests
             Assert.Equal("2024/01/05 09:30:00", C.ConvDateTimeString("11301050930"));
             Assert.Equal("2024/01/05 23:59:00", C.ConvDateTimeString("202401052359"));
             Assert.Equal("0001/01/01 00:00:00", C.ConvDateTimeString("11301052560"));
+            // A month 13 is no date: the default, not a FormatException.
+            Assert.Equal("0001/01/01 00:00:00", C.ConvDateTimeString("1131305"));
+            Assert.Equal("0001/01/01 00:00:00", C.ConvDateTimeString("20241305"));
+            Assert.Equal("0001/01/01 00:00:00", C.ConvDateTimeString("11313050930"));
             Assert.Equal("0001/01/01 00:00:00", C.ConvDateTimeString("abc"));
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Threading;
 using System.Web.UI.WebControls;
 using Xunit;
 
@@ -59,9 +60,15 @@ namespace BaseClass.Tests
             Assert.Equal("a<BR/>b<BR/>c<BR/>d", Html.ConvertBR("a\r\nb\nc\rd"));
             Assert.Equal("a\\'b\\\"c\\nd\\ne", Html.ConvertJSString("a'b\"c\r\nd<BR/>e", false));
             Assert.Equal("a\\'b&quot;c", Html.ConvertJSString("a'b\"c", true));
+            Assert.Equal("a\\\\\\'b", Html.ConvertJSString("a\\'b", false));
             Assert.Equal("#FF0AAB", Html.ConvertColor(Color.FromArgb(255, 10, 171)));
             Assert.Equal("#FFFFFF", Html.ConvertColor(Color.Empty));
             Assert.Equal("Hi there", Html.RemoveTAG("<p class='x'>Hi <b>there</b></p>"));
+            string unclosed = null;
+            Thread remove = new Thread(() => unclosed = Html.RemoveTAG("<" + new string('a', 40))) { IsBackground = true };
+            remove.Start();
+            Assert.True(remove.Join(5000), "RemoveTAG backtracks on an unclosed tag");
+            Assert.Equal("<" + new string('a', 40), unclosed);
         }
 
         [Fact]
@@ -147,10 +154,10 @@ namespace BaseClass.Tests
             string des = Text.Encryption.DESEncode("秘密 text", "key");
             Assert.NotEqual("秘密 text", des);
             Assert.Equal("秘密 text", Text.Encryption.DESDecode(des, "key"));
-            Assert.NotEqual("秘密 text", Text.Encryption.DESDecode(des, "other"));
+            Assert.Equal("", Text.Encryption.DESDecode(des, "other"));
             string aes = Text.Encryption.AESEncode("秘密 text", "a longer key");
             Assert.Equal("秘密 text", Text.Encryption.AESDecode(aes, "a longer key"));
-            Assert.NotEqual("秘密 text", Text.Encryption.AESDecode(aes, "wrong"));
+            Assert.Equal("", Text.Encryption.AESDecode(aes, "wrong"));
             Assert.Equal("900150983CD24FB0D6963F7D28E17F72", Text.Encryption.MD5Encode("abc"));
             Assert.Equal("", Text.Encryption.AESEncode("", "k"));
         }
@@ -168,6 +175,7 @@ namespace BaseClass.Tests
             Assert.False(Validator.CheckTime("24:00"));
             Assert.True(Validator.CheckUrl("http://x.com/a?b=1"));
             Assert.False(Validator.CheckUrl(""));
+            Assert.False(Validator.CheckUrl("not a url"));
             Assert.True(Validator.IsNumeric("1e3"));
             Assert.False(Validator.IsNumeric("x"));
         }
@@ -182,7 +190,7 @@ namespace BaseClass.Tests
             Assert.False(Validator.CheckAdDate("20230229"));
             Assert.True(Validator.CheckAdDate(""));
             Assert.True(Validator.CheckRocDate("1130229"));
-            Assert.True(Validator.CheckRocDate("113022"));
+            Assert.True(Validator.CheckRocDate("990105"));
             Assert.False(Validator.CheckRocDate("1120229"));
         }
 
@@ -193,6 +201,8 @@ namespace BaseClass.Tests
             Assert.False(Validator.CheckRocID("A123456788"));
             Assert.False(Validator.CheckRocID("1123456789"));
             Assert.False(Validator.CheckRocID("A12345678"));
+            Assert.False(Validator.CheckRocID("A12345678X"));
+            Assert.False(Validator.CheckRocID(" A12345678"));
             Assert.True(Validator.CheckPID("AC01234567"));
             Assert.False(Validator.CheckPID("AC01234568"));
             Assert.False(Validator.CheckPID("A101234567"));
@@ -200,6 +210,7 @@ namespace BaseClass.Tests
             Assert.True(Validator.CheckCompanyNo("12345675"));
             Assert.False(Validator.CheckCompanyNo("12345669"));
             Assert.False(Validator.CheckCompanyNo("1234567"));
+            Assert.False(Validator.CheckCompanyNo("1234567A"));
             Assert.Equal(65, Validator.Asc("A"));
             Assert.Throws<ApplicationException>(() => Validator.Asc("ab"));
         }
