@@ -56,8 +56,16 @@ namespace BaseClass.Data
         {
             // The finalizer and Dispose both only roll back an open explicit transaction; they
             // close the connection only through that rollback path, so a connection left open
-            // outside a transaction is not closed here.
-            this.RollbackTrans();
+            // outside a transaction is not closed here. In the finalizer the transaction or its
+            // connection may already be finalized, and an exception thrown from a finalizer ends
+            // the process, so a failed rollback is dropped.
+            try
+            {
+                this.RollbackTrans();
+            }
+            catch
+            {
+            }
         }
 
         #endregion 建構/解構式
@@ -199,6 +207,8 @@ namespace BaseClass.Data
             strSql += " syscolumns.name as 'COLUMN',";
             strSql += " systypes.name as 'TYPE',";
             strSql += " syscolumns.length as 'LENGTH',";
+            strSql += " syscolumns.xprec as 'PREC',";
+            strSql += " syscolumns.xscale as 'SCALE',";
             strSql += " (case (select count(*) from sysindexkeys where sysindexkeys.id=sysobjects.id and sysindexkeys.indid=1 and sysindexkeys.colid=syscolumns.colid) when 1 then 'Y' else '' end)  as 'KEY',";
             strSql += " (case syscolumns.isnullable when 0 then 'not null' else 'null' end) as 'NULLABLE'";
             strSql += " from syscolumns,sysobjects,systypes";
@@ -237,10 +247,37 @@ namespace BaseClass.Data
                             case "bigint":
                             case "datetime":
                             case "text":
+                            case "bit":
+                            case "tinyint":
+                            case "smallint":
+                            case "float":
+                            case "real":
+                            case "money":
+                            case "smallmoney":
+                            case "date":
+                            case "smalldatetime":
+                            case "ntext":
+                            case "image":
+                            case "uniqueidentifier":
+                            case "xml":
                                 txt_Type = dr["TYPE"].ToString();
                                 break;
+                            case "decimal":
+                            case "numeric":
+                                txt_Type = dr["TYPE"].ToString() + "(" + dr["PREC"].ToString() + "," + dr["SCALE"].ToString() + ")";
+                                break;
+                            case "datetime2":
+                            case "time":
+                            case "datetimeoffset":
+                                txt_Type = dr["TYPE"].ToString() + "(" + dr["SCALE"].ToString() + ")";
+                                break;
+                            case "nvarchar":
+                            case "nchar":
+                                // syscolumns.length 為位元組數，一個字元兩個位元組；-1 為 max
+                                txt_Type = dr["TYPE"].ToString() + "(" + (dr["LENGTH"].ToString() == "-1" ? "max" : (System.Convert.ToInt32(dr["LENGTH"]) / 2).ToString()) + ")";
+                                break;
                             default:
-                                txt_Type = dr["TYPE"].ToString() + "(" + dr["LENGTH"].ToString() + ")";
+                                txt_Type = dr["TYPE"].ToString() + "(" + (dr["LENGTH"].ToString() == "-1" ? "max" : dr["LENGTH"].ToString()) + ")";
                                 break;
                         }
 
@@ -505,16 +542,22 @@ namespace BaseClass.Data
 
         public void CommitTrans()
         {
-            // Mode is reset before committing, so if Commit throws the object is already back in
-            // auto mode and the transaction field is still set.
+            // Mode is reset before committing; if Commit throws, the transaction is still disposed
+            // and the connection closed before the exception reaches the caller.
             if (m_AutoTransaction == false)
             {
                 m_AutoTransaction = true;
 
                 if (m_Transaction != null)
                 {
-                    m_Transaction.Commit();
-                    DisposeTrans();
+                    try
+                    {
+                        m_Transaction.Commit();
+                    }
+                    finally
+                    {
+                        DisposeTrans();
+                    }
                 }
             }
         }
@@ -694,10 +737,11 @@ namespace BaseClass.Data
                         {
                             dbTransaction.Rollback();
                         }
+                        CloseDB();
 
                         this.Exception = ex;
                         // When no Error handler is attached the method still returns false via the
-                        // final return; the connection is not closed on this path.
+                        // final return.
                         if (this.Error != null)
                         {
                             this.Error(this, new DBEventArgs("ExecuteSP", ex, new DBCmd(spName, parameters)));
@@ -820,6 +864,7 @@ namespace BaseClass.Data
                         {
                             dbTransaction.Rollback();
                         }
+                        CloseDB();
 
                         this.Exception = ex;
                         if (this.Error != null)
@@ -854,11 +899,12 @@ namespace BaseClass.Data
         public DbDataReader GetDataReader(string strSql, DBParam[] parameters)
         {
             Reset();
+            DbConnection _connection = null;
 
             try
             {
                 // 為避免讀取資料時進行交易，沒有開啟共用連線
-                DbConnection _connection = DbProviderFactories.GetFactory(this.ProviderName).CreateConnection();
+                _connection = DbProviderFactories.GetFactory(this.ProviderName).CreateConnection();
                 _connection.ConnectionString = this.ConnectionString;
                 _connection.Open();
                 DbCommand _command = CreateCommand(_connection, strSql, parameters);
@@ -867,6 +913,7 @@ namespace BaseClass.Data
             }
             catch (Exception ex)
             {
+                if (_connection != null) _connection.Dispose();
                 this.Exception = ex;
                 if (this.Error != null)
                 {
@@ -912,6 +959,7 @@ namespace BaseClass.Data
             {
                 // A failed read also rolls back an explicit transaction the caller started.
                 RollbackTrans();
+                CloseDB();
                 this.Exception = ex;
                 if (this.Error != null)
                 {
@@ -957,6 +1005,7 @@ namespace BaseClass.Data
             catch (Exception ex)
             {
                 RollbackTrans();
+                CloseDB();
                 this.Exception = ex;
                 if (this.Error != null)
                 {
@@ -1002,6 +1051,7 @@ namespace BaseClass.Data
             catch (Exception ex)
             {
                 RollbackTrans();
+                CloseDB();
                 this.Exception = ex;
                 if (this.Error != null)
                 {
@@ -1113,6 +1163,7 @@ namespace BaseClass.Data
             catch (Exception ex)
             {
                 RollbackTrans();
+                CloseDB();
                 this.Exception = ex;
                 if (this.Error != null)
                 {
@@ -1302,10 +1353,8 @@ namespace BaseClass.Data
                 if (sExecuteType.Trim() == "" || !(new string[] { "insert", "update" }).Contains(sExecuteType))
                     throw new Exception("執行類型僅允許insert/update");
 
-                // Keys are compared as one concatenated varchar, for example keys 1 and 23 give
-                // "123", which also equals keys 12 and 3.
-                string txt_Where_OLD = string.Join("+", Array.ConvertAll(strKey.Split(','), sSplit => "cast(A." + sSplit + " as varchar)"));
-                string txt_Where_NEW = string.Join("+", Array.ConvertAll(strKey.Split(','), sSplit => "cast(B." + sSplit + " as varchar)"));
+                // Keys are compared column by column, for example "A.id=B.id and A.code=B.code".
+                string txt_Where_OLD = string.Join(" and ", Array.ConvertAll(strKey.Split(','), sSplit => "A." + sSplit + "=B." + sSplit));
                 string txt_SetData_OLD = string.Join(",", table.Columns.Cast<DataColumn>().Select(x => "A." + x.ColumnName).ToArray());
                 string txt_DeleteKey = "";
                 using (SqlConnection SqlCon = new SqlConnection(this.ConnectionString))
@@ -1333,7 +1382,7 @@ namespace BaseClass.Data
                     }
                 }
                 string txt_SetData = txt_SetData_OLD + ((txt_DeleteKey != "") ? "," + txt_DeleteKey : "");
-                string txt_Where = string.Join("+", Array.ConvertAll(strKey.Split(','), sSplit => "cast(" + sSplit + " as varchar)"));
+                string txt_Where = string.Join(" and ", Array.ConvertAll(strKey.Split(','), sSplit => table.TableName + "_BULKTEMP." + sSplit + "=" + table.TableName + "." + sSplit));
                 string txt_SetField = string.Join(",", table.Columns.Cast<DataColumn>().Select(x => x.ColumnName).ToArray());
                 #endregion
                 #region 開始處理語法
@@ -1385,8 +1434,6 @@ namespace BaseClass.Data
                             break;
                         case "update":
                             sbr.Append(txt_Where_OLD);
-                            sbr.Append(" =");
-                            sbr.Append(txt_Where_NEW);
                             break;
                         default:
                             break;
@@ -1399,7 +1446,7 @@ namespace BaseClass.Data
                     // Existing rows whose key matches a staged row are deleted and then reinserted
                     // from staging, so an update replaces whole rows; for insert mode the staged
                     // keys still delete matching target rows.
-                    sbr.Append(" delete from " + table.TableName + " where " + txt_Where + " in(select " + txt_Where + " from " + table.TableName + "_BULKTEMP);");
+                    sbr.Append(" delete from " + table.TableName + " where exists(select 1 from " + table.TableName + "_BULKTEMP where " + txt_Where + ");");
                     // Removing every "A." and "B." also alters any column name containing those
                     // letters followed by a dot.
                     sbr.Append(" insert into " + table.TableName + "(" + txt_SetData.Replace("A.", "").Replace("B.", "") + ") select " + txt_SetData.Replace("A.", "").Replace("B.", "") + " from " + table.TableName + "_BULKTEMP;");
@@ -1425,6 +1472,7 @@ namespace BaseClass.Data
                         SqlTran.Rollback();
                     }
                     RollbackTrans();
+                    CloseDB();
                     this.Exception = ex;
                     if (this.Error != null)
                     {
@@ -1508,6 +1556,7 @@ namespace BaseClass.Data
                     }
 
                     RollbackTrans();
+                    CloseDB();
                     this.Exception = ex;
                     if (this.Error != null)
                     {
@@ -1533,10 +1582,10 @@ namespace BaseClass.Data
         public bool SqlLogClear()
         {
             DBCmds dbCmds = new DBCmds();
-            // The database name is inserted into the SQL unquoted; both statements run without a
+            // The database name is inserted into the SQL in brackets; both statements run without a
             // wrapping transaction because these commands cannot run inside one.
-            dbCmds.Add("dump transaction " + DatabaseName + " with no_log", null);
-            dbCmds.Add("dbcc shrinkdatabase(" + DatabaseName + ")", null);
+            dbCmds.Add("dump transaction [" + DatabaseName + "] with no_log", null);
+            dbCmds.Add("dbcc shrinkdatabase([" + DatabaseName + "])", null);
 
             return ExecuteSQL(dbCmds, false);
         }
@@ -1555,14 +1604,14 @@ namespace BaseClass.Data
         public static void CreatEmptyRow(ref DataRow dr, DataTable dt)
         {
             // Numeric columns get zero and strings empty; every other type, such as DateTime,
-            // Decimal or Boolean, gets DBNull.
+            // Decimal, Boolean or a byte array, gets DBNull.
             for (int i = 0; i < dt.Columns.Count; i++)
             {
                 if (dt.Columns[i].DataType.ToString().Contains("String"))
                 {
                     dr[i] = string.Empty;
                 }
-                else if (dt.Columns[i].DataType.ToString().Contains("Byte"))
+                else if (dt.Columns[i].DataType.ToString().Contains("Byte") && !dt.Columns[i].DataType.IsArray)
                 {
                     dr[i] = 0;
                 }

@@ -442,8 +442,8 @@ namespace SqlServerStandIn
         {
             var table = new Table
             {
-                Names = new[] { "COLUMN", "TYPE", "LENGTH", "KEY", "NULLABLE" },
-                Types = new[] { ColumnType.NVarChar, ColumnType.NVarChar, ColumnType.Int, ColumnType.NVarChar, ColumnType.NVarChar },
+                Names = new[] { "COLUMN", "TYPE", "LENGTH", "PREC", "SCALE", "KEY", "NULLABLE" },
+                Types = new[] { ColumnType.NVarChar, ColumnType.NVarChar, ColumnType.Int, ColumnType.Int, ColumnType.Int, ColumnType.NVarChar, ColumnType.NVarChar },
             };
             using (var command = Db.CreateCommand())
             {
@@ -454,12 +454,13 @@ namespace SqlServerStandIn
                 {
                     while (reader.Read())
                     {
-                        var declared = Regex.Match(reader.GetString(1).ToLowerInvariant(), @"^\s*(\w+)\s*(?:\(\s*(\w+)\s*(?:,\s*\d+\s*)?\))?");
+                        var declared = Regex.Match(reader.GetString(1).ToLowerInvariant(), @"^\s*(\w+)\s*(?:\(\s*(\w+)\s*(?:,\s*(\d+)\s*)?\))?");
                         string type = declared.Groups[1].Value;
                         bool key = reader.GetInt64(3) > 0;
                         table.Rows.Add(new object[]
                         {
-                            reader.GetString(0), type, Length(type, declared.Groups[2].Value), key ? "Y" : "",
+                            reader.GetString(0), type, Length(type, declared.Groups[2].Value),
+                            Precision(type, declared.Groups[2].Value), Scale(type, declared.Groups[2].Value, declared.Groups[3].Value), key ? "Y" : "",
                             key || reader.GetInt64(2) == 1 ? "not null" : "null",
                         });
                     }
@@ -486,6 +487,22 @@ namespace SqlServerStandIn
                 case "text": case "ntext": case "image": case "uniqueidentifier": return 16;
                 default: return 8;
             }
+        }
+
+        /// <summary>syscolumns.xprec of the decimal types (18 unless declared); 0 for the rest.</summary>
+        static int Precision(string type, string size)
+        {
+            int n;
+            return type != "decimal" && type != "numeric" ? 0 : int.TryParse(size, out n) ? n : 18;
+        }
+
+        /// <summary>syscolumns.xscale: a decimal's scale (0 unless declared), a time type's fractional digits (7 unless declared); 0 for the rest.</summary>
+        static int Scale(string type, string size, string scale)
+        {
+            int n;
+            if (type == "decimal" || type == "numeric") return int.TryParse(scale, out n) ? n : 0;
+            if (type == "datetime2" || type == "time" || type == "datetimeoffset") return int.TryParse(size, out n) ? n : 7;
+            return 0;
         }
 
         SqliteConnection OpenExisting(string database)

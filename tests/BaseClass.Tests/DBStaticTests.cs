@@ -45,9 +45,11 @@ namespace BaseClass.Tests
             dt.Columns.Add("b", typeof(bool));
             Assert.Equal("s\tString\t10\r\ni\tLong\r\nd\tNumber\r\nt\tDateTime\r\nb\t無\r\n", DB.ConvTTX(dt));
 
-            DataRow dr = dt.NewRow();
-            DB.CreatEmptyRow(ref dr, dt);
-            Assert.Equal(new object[] { "", 0, 0d, DBNull.Value, DBNull.Value }, dr.ItemArray);
+            DataTable binary = dt.Clone();
+            binary.Columns.Add("bytes", typeof(byte[]));
+            DataRow dr = binary.NewRow();
+            DB.CreatEmptyRow(ref dr, binary);
+            Assert.Equal(new object[] { "", 0, 0d, DBNull.Value, DBNull.Value, DBNull.Value }, dr.ItemArray);
 
             for (int i = 0; i < 5; i++) dt.Rows.Add("r" + i, i, 0, DateTime.Now, true);
             int count = -1;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
@@ -147,6 +148,19 @@ namespace BaseClass.Tests
             Assert.False(offline.ExecuteSQL(Insert, Item(1, "one")));
             Assert.Equal("無法連線", errors[1].Exception.Message);
             Assert.Equal(Insert, errors[1].LastDBCmd.Command);
+        }
+
+        [Fact]
+        public void FailuresGiveTheirConnectionBack()
+        {
+            // A pool of one: a connection that a failure keeps open leaves none for the next DB.
+            string single = ConfigurationManager.ConnectionStrings["mysql"].ConnectionString + ";Maximum Pool Size=1;Connection Timeout=2";
+            DB failing = new DB(single) { ProviderName = "MySqlConnector" };
+            Func<object> next = () => new DB(single) { ProviderName = "MySqlConnector" }.QueryFld("select 1", null);
+            Assert.False(failing.ExecuteSQL("insert into bc_missing values (1)", null));
+            Assert.Equal(1, System.Convert.ToInt32(next()));
+            Assert.Null(failing.GetDataReader("select @undeclared", null));
+            Assert.Equal(1, System.Convert.ToInt32(next()));
         }
     }
 }

@@ -46,8 +46,12 @@ namespace BaseClass.Tests
         public void ConvCreateTypeString()
         {
             CreateItems("bc_items");
-            Assert.Equal(" create type bc_items as Table( id int not null , code nvarchar(20) not null , note nvarchar(100) null , qty int null, primary key (id,code) ); ",
+            Assert.Equal(" create type bc_items as Table( id int not null , code nvarchar(10) not null , note nvarchar(50) null , qty int null, primary key (id,code) ); ",
                 db.ConvCreateTypeString("bc_items"));
+            Run("drop table if exists bc_types");
+            Run("create table bc_types (b bit, s smallint, f float, d decimal(10,2), m nvarchar, v varbinary)");
+            Assert.Equal(" create type bc_types as Table( b bit null , s smallint null , f float null , d decimal(10,2) null , m nvarchar(max) null , v varbinary(max) null ); ",
+                db.ConvCreateTypeString("bc_types"));
             Assert.Equal("", db.ConvCreateTypeString("bc_missing"));
         }
 
@@ -107,10 +111,12 @@ namespace BaseClass.Tests
         public void SqlBulkCopyByKeys()
         {
             CreateItems("bc_bulk");
-            Assert.True(db.SqlBulkCopy(Items("bc_bulk", 2, "b", "new two", 1, "b", "one b"), "id,code", "update"), "" + db.Exception);
-            Assert.Equal("1,a,one,10;1,b,one b,;2,b,new two,20", Rows("bc_bulk"));
+            // Keys 12,c and 1,2c are different rows, though they read alike when run together.
+            Run("insert into bc_bulk values (12, 'c', 'twelve', 5)");
+            Assert.True(db.SqlBulkCopy(Items("bc_bulk", 2, "b", "new two", 1, "b", "one b", 1, "2c", "one 2c"), "id,code", "update"), "" + db.Exception);
+            Assert.Equal("1,2c,one 2c,;1,a,one,10;1,b,one b,;2,b,new two,20;12,c,twelve,5", Rows("bc_bulk"));
             Assert.True(db.SqlBulkCopy(Items("bc_bulk", 3, "c", "three"), "id,code", "insert"), "" + db.Exception);
-            Assert.Equal("1,a,one,10;1,b,one b,;2,b,new two,20;3,c,three,", Rows("bc_bulk"));
+            Assert.Equal("1,2c,one 2c,;1,a,one,10;1,b,one b,;2,b,new two,20;3,c,three,;12,c,twelve,5", Rows("bc_bulk"));
             DataTable info = null;
             Assert.False(db.GetTableInfo(ref info, "bc_bulk_BULKPART"));
             Assert.False(db.GetTableInfo(ref info, "bc_bulk_BULKTEMP"));
