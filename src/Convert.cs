@@ -647,8 +647,6 @@ namespace BaseClass
 
         public static string ConvDtToJSon(DataTable dt, bool bHeader)
         {
-            string sReturn = "";
-
             System.Collections.Generic.List<object> oRows =
                 new System.Collections.Generic.List<object>();
 
@@ -683,8 +681,7 @@ namespace BaseClass
             System.Web.Script.Serialization.JavaScriptSerializer serializer =
                 new System.Web.Script.Serialization.JavaScriptSerializer();
 
-            sReturn = serializer.Serialize(oRows);
-            return sReturn;
+            return serializer.Serialize(oRows);
         }
 
         public static string ConvDtToJSon(DataTable dt)
@@ -713,10 +710,9 @@ namespace BaseClass
                 {
                     foreach (string sKey in oRowsList[0].Keys)
                     {
-                        string sColName = sKey;
                         // The stored type name must be resolvable by Type.GetType, as System type
                         // names like System.Int32 are.
-                        oReturn.Columns.Add(sColName, System.Type.GetType(oRowsList[0][sColName].ToString()));
+                        oReturn.Columns.Add(sKey, System.Type.GetType(oRowsList[0][sKey]));
                     }
 
                     if (oRowsList.Count > 1)
@@ -730,9 +726,8 @@ namespace BaseClass
 
                             // Values are matched to columns by their order in the dictionary, not
                             // by key. Each element must list its fields in the header's order.
-                            foreach (string v_Value in oRows.Values)
+                            foreach (string sRowValue in oRows.Values)
                             {
-                                string sRowValue = v_Value;
                                 object oValue = sRowValue;
                                 if (sRowValue.Contains("@") && sRowValue.Contains(".aspx") && sRowValue.Split('@').Length == 2)
                                 {
@@ -759,8 +754,7 @@ namespace BaseClass
                     {
                         foreach (string sKey in oRowsList[0].Keys)
                         {
-                            string sColName = sKey;
-                            oReturn.Columns.Add(sColName);
+                            oReturn.Columns.Add(sKey);
                         }
 
                         for (int i = 0; i < oRowsList.Count; i++)
@@ -768,9 +762,8 @@ namespace BaseClass
                             oRows = oRowsList[i];
                             System.Collections.Generic.List<string> rowValue = new System.Collections.Generic.List<string>();
 
-                            foreach (string v_Value in oRows.Values)
+                            foreach (string sRowValue in oRows.Values)
                             {
-                                string sRowValue = v_Value;
                                 string sValue = sRowValue;
                                 if (sRowValue.Contains("@") && sRowValue.Contains(".aspx") && sRowValue.Split('@').Length == 2)
                                 {
@@ -806,8 +799,7 @@ namespace BaseClass
             // A value that cannot be converted to int becomes 0. Parsing the number string accepts
             // values that no enum member defines.
             int iEnumValue = ChangeType<int>(value);
-            T oEnumValue = (T)Enum.Parse(typeof(T), iEnumValue.ToString());
-            return oEnumValue;
+            return (T)Enum.Parse(typeof(T), iEnumValue.ToString());
         }
 
     }

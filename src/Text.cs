@@ -103,7 +103,7 @@ namespace BaseClass
             if (!string.IsNullOrEmpty(strText))
             {
                 strTemp = new string(' ', strText.Length);
-                int intTemp = LCMapString(LOCALE_SYSTEM_DEFAULT, LCMAP_SIMPLIFIED_CHINESE, strText, strText.Length, strTemp, strText.Length);//做轉換
+                LCMapString(LOCALE_SYSTEM_DEFAULT, LCMAP_SIMPLIFIED_CHINESE, strText, strText.Length, strTemp, strText.Length);//做轉換
 
                 return strTemp;
             }
@@ -124,7 +124,7 @@ namespace BaseClass
             {
                 //初始化目標字串
                 strTemp = new string(' ', strText.Length);
-                int intTemp = LCMapString(LOCALE_SYSTEM_DEFAULT, LCMAP_TRADITIONAL_CHINESE, strText, strText.Length, strTemp, strText.Length);//做轉換
+                LCMapString(LOCALE_SYSTEM_DEFAULT, LCMAP_TRADITIONAL_CHINESE, strText, strText.Length, strTemp, strText.Length);//做轉換
 
                 return strTemp;
             }
@@ -144,7 +144,7 @@ namespace BaseClass
             if (!string.IsNullOrEmpty(strText))
             {
                 strTemp = new string(' ', strText.Length);
-                int intTemp = LCMapString(LOCALE_SYSTEM_DEFAULT, LCMAP_FULLWIDTH, strText, strText.Length, strTemp, strText.Length);//做轉換
+                LCMapString(LOCALE_SYSTEM_DEFAULT, LCMAP_FULLWIDTH, strText, strText.Length, strTemp, strText.Length);//做轉換
 
                 return strTemp;
             }
@@ -164,7 +164,7 @@ namespace BaseClass
             if (!string.IsNullOrEmpty(strText))
             {
                 strTemp = new string(' ', strText.Length);
-                int intTemp = LCMapString(LOCALE_SYSTEM_DEFAULT, LCMAP_HALFWIDTH, strText, strText.Length, strTemp, strText.Length);//做轉換
+                LCMapString(LOCALE_SYSTEM_DEFAULT, LCMAP_HALFWIDTH, strText, strText.Length, strTemp, strText.Length);//做轉換
 
                 return strTemp;
             }
@@ -219,7 +219,6 @@ namespace BaseClass
             string sText = "";
             int i = 0;
             int t = 0;
-            i = 0;
             t = strText.IndexOf("&#", i);
             while (t != -1)
             {
@@ -230,16 +229,16 @@ namespace BaseClass
                     switch (sASCII.IndexOf(";"))
                     {
                         case 7:
-                            sText = Char.ConvertFromUtf32(int.Parse(Mid(sASCII, 2, 5))).ToString();
+                            sText = Char.ConvertFromUtf32(int.Parse(Mid(sASCII, 2, 5)));
                             break;
                         case 6:
-                            sText = Char.ConvertFromUtf32(int.Parse(Mid(sASCII, 2, 4))).ToString();
+                            sText = Char.ConvertFromUtf32(int.Parse(Mid(sASCII, 2, 4)));
                             break;
                         case 5:
-                            sText = Char.ConvertFromUtf32(int.Parse(Mid(sASCII, 2, 3))).ToString();
+                            sText = Char.ConvertFromUtf32(int.Parse(Mid(sASCII, 2, 3)));
                             break;
                         case 4:
-                            sText = Char.ConvertFromUtf32(int.Parse(Mid(sASCII, 2, 2))).ToString();
+                            sText = Char.ConvertFromUtf32(int.Parse(Mid(sASCII, 2, 2)));
                             break;
                     }
                     if (sASCII.IndexOf(";") > 3)
@@ -265,10 +264,9 @@ namespace BaseClass
                 if (string.IsNullOrEmpty(text)) { return ""; }
                 try
                 {
-                    byte[] rgbKey = new byte[] { };
                     byte[] rgbIV = new byte[] { 0x12, 0x34, 0x56, 0x78, 0x90, 0xAB, 0xCD, 0xEF };
                     byte[] inputByteArray = Encoding.UTF8.GetBytes(text);
-                    rgbKey = Encoding.UTF8.GetBytes(Text.Left(encryptionKey.PadRight(8, '@'), 8));
+                    byte[] rgbKey = Encoding.UTF8.GetBytes(Text.Left(encryptionKey.PadRight(8, '@'), 8));
                     Array.Resize(ref rgbKey, 8);
                     System.Security.Cryptography.DESCryptoServiceProvider DCSP = new System.Security.Cryptography.DESCryptoServiceProvider();
                     System.IO.MemoryStream mStream = new System.IO.MemoryStream();
@@ -291,19 +289,16 @@ namespace BaseClass
                 if (string.IsNullOrEmpty(text)) { return ""; }
                 try
                 {
-                    byte[] rgbKey = new byte[] { };
                     byte[] rgbIV = new byte[] { 0x12, 0x34, 0x56, 0x78, 0x90, 0xAB, 0xCD, 0xEF };
-                    byte[] inputByteArray = new byte[text.Length + 1];
-                    rgbKey = Encoding.UTF8.GetBytes(Text.Left(encryptionKey.PadRight(8, '@'), 8));
+                    byte[] rgbKey = Encoding.UTF8.GetBytes(Text.Left(encryptionKey.PadRight(8, '@'), 8));
                     Array.Resize(ref rgbKey, 8);
                     System.Security.Cryptography.DESCryptoServiceProvider DCSP = new System.Security.Cryptography.DESCryptoServiceProvider();
-                    inputByteArray = System.Convert.FromBase64String(text);
+                    byte[] inputByteArray = System.Convert.FromBase64String(text);
                     System.IO.MemoryStream mStream = new System.IO.MemoryStream();
                     System.Security.Cryptography.CryptoStream cStream = new System.Security.Cryptography.CryptoStream(mStream, DCSP.CreateDecryptor(rgbKey, rgbIV), System.Security.Cryptography.CryptoStreamMode.Write);
                     cStream.Write(inputByteArray, 0, inputByteArray.Length);
                     cStream.FlushFinalBlock();
-                    System.Text.Encoding encoding = System.Text.Encoding.UTF8;
-                    return encoding.GetString(mStream.ToArray());
+                    return Encoding.UTF8.GetString(mStream.ToArray());
                 }
                 catch (Exception)
                 {
@@ -348,8 +343,7 @@ namespace BaseClass
                     System.Security.Cryptography.CryptoStream cStream = new System.Security.Cryptography.CryptoStream(mStream, ic, System.Security.Cryptography.CryptoStreamMode.Write);
                     cStream.Write(inputByteArray, 0, inputByteArray.Length);
                     cStream.FlushFinalBlock();
-                    string encode  = System.Convert.ToBase64String(mStream.ToArray());
-                    return encode;
+                    return System.Convert.ToBase64String(mStream.ToArray());
                 }
                 catch (Exception ex)
                 {
@@ -376,8 +370,7 @@ namespace BaseClass
                     System.Security.Cryptography.CryptoStream cStream = new System.Security.Cryptography.CryptoStream(mStream, ic, System.Security.Cryptography.CryptoStreamMode.Write);
                     cStream.Write(inputByteArray, 0, inputByteArray.Length);
                     cStream.FlushFinalBlock();
-                    string decode = Encoding.UTF8.GetString(mStream.ToArray());
-                    return decode;
+                    return Encoding.UTF8.GetString(mStream.ToArray());
                 }
                 catch (Exception)
                 {

@@ -40,7 +40,7 @@ namespace BaseClass.Data
             if (connectionString.Split('@').Length == 2)
             {
                 this.ConnectionString = connectionString.Split('@')[0];
-                this.Connectable = (connectionString.Split('@')[1].ToLower() == "n") ? false : true;
+                this.Connectable = connectionString.Split('@')[1].ToLower() != "n";
             }
             else
             {
@@ -175,7 +175,7 @@ namespace BaseClass.Data
                 if (cg.ConnectionString.Split(new string[] { "|||" }, StringSplitOptions.None).Length == 2)
                 {
                     db.ConnectionString = cg.ConnectionString.Split(new string[] { "|||" }, StringSplitOptions.None)[0];
-                    db.Connectable = (cg.ConnectionString.Split(new string[] { "|||" }, StringSplitOptions.None)[1].ToLower() == "n") ? false : true;
+                    db.Connectable = cg.ConnectionString.Split(new string[] { "|||" }, StringSplitOptions.None)[1].ToLower() != "n";
                 }
                 else
                 {
@@ -283,11 +283,11 @@ namespace BaseClass.Data
 
                         if (iTemp == 0)
                         {
-                            txt_CreateType += "" + dr["COLUMN"].ToString() + " " + txt_Type + " " + dr["NULLABLE"].ToString() + "";
+                            txt_CreateType += dr["COLUMN"].ToString() + " " + txt_Type + " " + dr["NULLABLE"].ToString();
                         }
                         else
                         {
-                            txt_CreateType += " , " + dr["COLUMN"].ToString() + " " + txt_Type + " " + dr["NULLABLE"].ToString() + "";
+                            txt_CreateType += " , " + dr["COLUMN"].ToString() + " " + txt_Type + " " + dr["NULLABLE"].ToString();
                         }
                         iTemp++;
                     }
@@ -342,7 +342,7 @@ namespace BaseClass.Data
                             case "Integer":
                             case "Int32":
                             case "Decimal":
-                                sb.Append((Convert.NullToZero(dr[dc.ColumnName]).ToString()));
+                                sb.Append(Convert.NullToZero(dr[dc.ColumnName]).ToString());
                                 break;
                             case "DateTime":
                                 sb.Append("'").Append(Convert.ConvDateTimeString(dr[dc.ColumnName])).Append("'");
@@ -908,8 +908,7 @@ namespace BaseClass.Data
                 _connection.ConnectionString = this.ConnectionString;
                 _connection.Open();
                 DbCommand _command = CreateCommand(_connection, strSql, parameters);
-                DbDataReader dr = _command.ExecuteReader(CommandBehavior.CloseConnection);
-                return dr;
+                return _command.ExecuteReader(CommandBehavior.CloseConnection);
             }
             catch (Exception ex)
             {
@@ -1039,7 +1038,6 @@ namespace BaseClass.Data
                     command.Transaction = m_Transaction;
 
                     reader = command.ExecuteReader();
-                    dataTable = new DataTable();
                     dataTable = reader.GetSchemaTable();
                     dataTable.TableName = tableName;
                     reader.Close();
@@ -1226,17 +1224,13 @@ namespace BaseClass.Data
                 // from master so the target database is not in use by this connection.
                 using (SqlConnection SqlCon = new SqlConnection(this.ConnectionString))
                 {
-                    SqlCon.ConnectionString = this.ConnectionString;
                     SqlCon.Open();
                     SqlCon.ChangeDatabase("master");
                     using (SqlCommand SqlCommand = SqlCon.CreateCommand())
                     {
                         SqlCommand.CommandTimeout = this.Timeout;
-                        string txt_Command = "";
                         //完整備份
-                        txt_Command = " backup database @DBName to disk = @BackUpFile";
-
-                        SqlCommand.CommandText = txt_Command;
+                        SqlCommand.CommandText = " backup database @DBName to disk = @BackUpFile";
                         SqlCommand.Parameters.AddWithValue("@DBName", DBName);
                         SqlCommand.Parameters.AddWithValue("@BackUpFile", BackUpFile);
                         SqlCommand.ExecuteNonQuery();
@@ -1270,19 +1264,15 @@ namespace BaseClass.Data
             {
                 using (SqlConnection SqlCon = new SqlConnection(this.ConnectionString))
                 {
-                    SqlCon.ConnectionString = this.ConnectionString;
                     SqlCon.Open();
                     SqlCon.ChangeDatabase("master");
                     using (SqlCommand SqlCommand = SqlCon.CreateCommand())
                     {
                         DataTable dtProcess = null;
-                        string txt_Command = "";
 
                         // Check 連線
-                        txt_Command = " select spid from sysprocesses where dbid=db_id(@DBName)";
-
                         SqlCommand.CommandTimeout = this.Timeout;
-                        SqlCommand.CommandText = txt_Command;
+                        SqlCommand.CommandText = " select spid from sysprocesses where dbid=db_id(@DBName)";
                         SqlCommand.Parameters.AddWithValue("@DBName", DBName);
                         using (var _reader = SqlCommand.ExecuteReader())
                         {
@@ -1304,13 +1294,10 @@ namespace BaseClass.Data
                     using (SqlCommand SqlCommand = SqlCon.CreateCommand())
                     {
                         SqlCommand.CommandTimeout = this.Timeout;
-                        string txt_Command = "";
 
                         // 還原備份 with replace : 允许替换现有数据库。覆盖与 backup 语句中指定的数据库关联的任何现有数据库，并将其还原。
-                        txt_Command = "";
                         // "with replace" overwrites an existing database of that name.
-                        txt_Command += " restore database @DBName from disk = @RestoreFile with replace";
-                        SqlCommand.CommandText = txt_Command;
+                        SqlCommand.CommandText = " restore database @DBName from disk = @RestoreFile with replace";
                         SqlCommand.Parameters.AddWithValue("@DBName", DBName);
                         SqlCommand.Parameters.AddWithValue("@RestoreFile", RestoreFile);
                         SqlCommand.ExecuteNonQuery();
@@ -1403,7 +1390,6 @@ namespace BaseClass.Data
                     StringBuilder sbr = new StringBuilder();
 
                     #region 1.宣告暫存table(把來源data存入此table)
-                    sbr = new StringBuilder();
                     // Work tables are named after the target with _BULKPART and _BULKTEMP suffixes
                     // and are dropped first, so two concurrent loads into the same table
                     // interfere.

@@ -24,7 +24,7 @@ namespace BaseClass.Data
                 DBParam[] rd = new DBParam[cnt];
                 for (int i = 0; i <= cnt - 1; i++)
                 {
-                    rd[i] = (DBParam)this[i];
+                    rd[i] = this[i];
                 }
                 return rd;
             }
