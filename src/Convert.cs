@@ -567,8 +567,8 @@ namespace BaseClass
         public static string ConvSize(long count)
         {
             string sReturn = "";
-            // 1073741824 is 1024³, so l * 1024 is one TB.
-            long l = 1073741824L;
+            // 1073741824 is 1024³, one GB, so lGB * 1024 is one TB.
+            long lGB = 1073741824L;
 
             // The comparisons are strict and the division is integer division. Exactly 1024 shows
             // as "1024 B", and 1536 shows as "1 KB".
@@ -576,12 +576,12 @@ namespace BaseClass
             {
                 if (count > 1048576)
                 {
-                    if (count > 1073741824)
+                    if (count > lGB)
                     {
-                        if (count > l * 1024)
-                            sReturn = (count / (l * 1024)) + " TB";//獲得TB
+                        if (count > lGB * 1024)
+                            sReturn = (count / (lGB * 1024)) + " TB";//獲得TB
                         else
-                            sReturn = (count / 1073741824) + " GB";//獲得GB
+                            sReturn = (count / lGB) + " GB";//獲得GB
                     }
                     else
                     {
@@ -704,7 +704,7 @@ namespace BaseClass
                 // null rather than throw.
                 oRowsList = serializer.Deserialize<System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, string>>>(sInput.Replace("JSON", ""));
 
-                System.Collections.Generic.Dictionary<string, string> oRows = new System.Collections.Generic.Dictionary<string, string>();
+                System.Collections.Generic.Dictionary<string, string> oRow = new System.Collections.Generic.Dictionary<string, string>();
 
                 if (bHeader)
                 {
@@ -719,14 +719,14 @@ namespace BaseClass
                     {
                         for (int i = 1; i < oRowsList.Count; i++)
                         {
-                            oRows = oRowsList[i];
+                            oRow = oRowsList[i];
                             System.Collections.Generic.List<object> rowValue = new System.Collections.Generic.List<object>();
 
                             int j = 0;
 
                             // Values are matched to columns by their order in the dictionary, not
                             // by key. Each element must list its fields in the header's order.
-                            foreach (string sRowValue in oRows.Values)
+                            foreach (string sRowValue in oRow.Values)
                             {
                                 object oValue = sRowValue;
                                 if (sRowValue.Contains("@") && sRowValue.Contains(".aspx") && sRowValue.Split('@').Length == 2)
@@ -759,10 +759,10 @@ namespace BaseClass
 
                         for (int i = 0; i < oRowsList.Count; i++)
                         {
-                            oRows = oRowsList[i];
+                            oRow = oRowsList[i];
                             System.Collections.Generic.List<string> rowValue = new System.Collections.Generic.List<string>();
 
-                            foreach (string sRowValue in oRows.Values)
+                            foreach (string sRowValue in oRow.Values)
                             {
                                 string sValue = sRowValue;
                                 if (sRowValue.Contains("@") && sRowValue.Contains(".aspx") && sRowValue.Split('@').Length == 2)
