@@ -1343,7 +1343,7 @@ namespace BaseClass.Data
                 // Keys are compared column by column, for example "A.id=B.id and A.code=B.code".
                 string txt_Where_OLD = string.Join(" and ", Array.ConvertAll(strKey.Split(','), sSplit => "A." + sSplit + "=B." + sSplit));
                 string txt_SetData_OLD = string.Join(",", table.Columns.Cast<DataColumn>().Select(x => "A." + x.ColumnName).ToArray());
-                string txt_DeleteKey = "";
+                string txt_KeepField = "";
                 using (SqlConnection SqlCon = new SqlConnection(this.ConnectionString))
                 {
                     SqlCon.Open();
@@ -1364,11 +1364,11 @@ namespace BaseClass.Data
                                     aryNewField.Add("B." + dc.ColumnName);
                                 }
                             }
-                            txt_DeleteKey = string.Join(",", aryNewField.ToArray());
+                            txt_KeepField = string.Join(",", aryNewField.ToArray());
                         }
                     }
                 }
-                string txt_SetData = txt_SetData_OLD + ((txt_DeleteKey != "") ? "," + txt_DeleteKey : "");
+                string txt_SetData = txt_SetData_OLD + ((txt_KeepField != "") ? "," + txt_KeepField : "");
                 string txt_Where = string.Join(" and ", Array.ConvertAll(strKey.Split(','), sSplit => table.TableName + "_BULKTEMP." + sSplit + "=" + table.TableName + "." + sSplit));
                 string txt_SetField = string.Join(",", table.Columns.Cast<DataColumn>().Select(x => x.ColumnName).ToArray());
                 #endregion
